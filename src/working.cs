@@ -13,7 +13,8 @@ namespace XBT
 		public working()
 		{
 			InitializeComponent();
-
+			IntPtr handle = this.butCancel.Handle;			// the hidden button's window is made on this thread, which handles its
+															// messages, though callers show it from theirs
 			WorkingForm.theform = this;						// callers reach the label, bar and button through it
 		}
 
