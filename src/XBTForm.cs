@@ -197,6 +197,7 @@ namespace XBT
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			if (IsDisposed) return;
 			WriteIni();
 			SaveChecked();
 			ToggleServer(false);
@@ -1616,7 +1617,7 @@ namespace XBT
 				{
 					Log("Stopping server...");
 					Server.Close();
-					serverThread.Join();
+					if (Thread.CurrentThread != serverThread) serverThread.Join();
 				}
 
 				statusBar1.Panels[1].Text="Server disabled.";
@@ -2830,7 +2831,7 @@ namespace XBT
 				return;
 			}
 
-			foreach (int i in testList.CheckedIndices)
+			foreach (int i in new System.Collections.ArrayList(testList.CheckedIndices))
 			{
 				Thread renameForm = new Thread(new ThreadStart(LaunchRenameXBE));
 				renameForm.Name = "Launch rename xbe form";
@@ -2885,9 +2886,9 @@ namespace XBT
 
 					Log("'"+listDT.Rows[i]["GameName"]+"' renamed to '"+ RenameTo + "' (" + DateTime.Now.ToString() + ")");			
 					hit++;
-					UpdateInfo();
 				}
 			}
+			UpdateInfo();
 
 			if (hit > 0)
 			{
@@ -2916,7 +2917,7 @@ namespace XBT
 			do {}while (!renameForm.IsAlive || renameForm.ThreadState == ThreadState.Unstarted);
 			renameForm.Join(100);
 
-			foreach (int i in testList.CheckedIndices)
+			foreach (int i in new System.Collections.ArrayList(testList.CheckedIndices))
 			{
 				((working)WorkingForm.theform).label1.Text = "Renaming to " + listDT.Rows[i]["GameName"].ToString() + "...";
 
@@ -2961,9 +2962,9 @@ namespace XBT
 					Log("'"+listDT.Rows[i]["FullDir"]+"' renamed to '"+ newFullDir + "' (" + DateTime.Now.ToString() + ")");			
 
 					hit++;
-					UpdateInfo();
 				}
 			}
+			UpdateInfo();
 
 			((working)WorkingForm.theform).Close();
 			renameForm.Join();
