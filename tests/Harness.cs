@@ -22,9 +22,16 @@ namespace XBT.Tests
 
 		static Harness()
 		{
-			Thread answerer = new Thread(Answer);
+			ManualResetEvent ready = new ManualResetEvent(false);
+			Thread answerer = new Thread(() =>
+			{
+				IntPtr handle = new Control().Handle;	// Mono's toolkit starts on this thread, which then gets the quit message of every Application.Exit
+				ready.Set();
+				Answer();
+			});
 			answerer.IsBackground = true;
 			answerer.Start();
+			ready.WaitOne();
 		}
 
 		// a new folder with the shipped games.mdb and xbt.ico (and xbt.ini when given), made current, and the program started there
@@ -63,6 +70,23 @@ namespace XBT.Tests
 			return (T)target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(target);
 		}
 
+		// adds a game as a search does, and shows the list again
+		public static void Add(XBTForm form, string title, long size, string dir, short type = 1, string file = "")
+		{
+			Call(form, "AddGame", Path.GetFileName(dir), title, size, dir, type, file, true);
+			Call(form, "UpdateInfo");
+		}
+
+		// runs 'body' on a thread of its own (Application.Exit ends the message loops of the thread that calls it)
+		public static void OnNewThread(Action body)
+		{
+			Exception error = null;
+			Thread thread = new Thread(() => { try { body(); } catch (Exception e) { error = e; } });
+			thread.Start();
+			if (!thread.Join(30000)) throw new TimeoutException("still running after 30 s");
+			if (error != null) throw error;
+		}
+
 		public static string[] Items(XBTForm form)
 		{
 			CheckedListBox list = Get<CheckedListBox>(form, "testList");
@@ -90,10 +114,17 @@ namespace XBT.Tests
 
 		public static void WaitFor(Func<bool> done, string what)
 		{
-			for (int i = 0; i < 300 && !done(); i++)
-				Thread.Sleep(100);
-			lock (Lock)
-				if (!done()) throw new Exception("Not seen: " + what + "\nSeen: " + string.Join(" | ", Seen.ToArray()));
+			for (int i = 0; i < 300; i++, Thread.Sleep(100))
+			{
+				try
+				{
+					if (done()) return;
+				}
+				catch (Exception)
+				{								// the list is being filled on another thread
+				}
+			}
+			lock (Lock) throw new Exception("Not seen: " + what + "\nSeen: " + string.Join(" | ", Seen.ToArray()));
 		}
 
 		// a default.xbe whose title sits 12 bytes into the certificate
@@ -160,16 +191,19 @@ namespace XBT.Tests
 					{
 						f.BeginInvoke((MethodInvoker)delegate
 						{
-							DialogResult how;
 							lock (Lock)
 							{
 								if (Answered.Contains(f)) return;
-								how = Reply(f);
-								if (how == DialogResult.None) return;
 								Answered.Add(f);
-								Seen.Add(Describe(f));
 							}
-							f.DialogResult = how;
+							string shown = Describe(f);
+							DialogResult how = Reply(f);
+							lock (Lock)
+							{
+								if (how == DialogResult.None) Answered.Remove(f);
+								else Seen.Add(shown);
+							}
+							if (how != DialogResult.None && f.DialogResult == DialogResult.None) f.DialogResult = how;
 						});
 					}
 					catch (Exception)
