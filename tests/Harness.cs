@@ -179,6 +179,8 @@ namespace XBT.Tests
 					continue;
 				}
 
+				lock (Lock)
+					Answered.RemoveAll(f => !f.Visible);		// closed: a dialog shown again is answered again
 				foreach (Form form in open)
 				{
 					if (form == null || form is XBTForm || form is working || !form.IsHandleCreated || !form.Visible)
@@ -197,6 +199,7 @@ namespace XBT.Tests
 								Answered.Add(f);
 							}
 							string shown = Describe(f);
+							f.DialogResult = DialogResult.None;		// a dialog shown again keeps its last result
 							DialogResult how = Reply(f);
 							lock (Lock)
 							{
