@@ -1688,7 +1688,6 @@ namespace XBT
 
 			Byte[] liststring = System.Text.Encoding.ASCII.GetBytes("CLIENT "+d_name);
 
-			s.Send( liststring, liststring.Length, 0);
 			try
 			{
 				while (s != null)

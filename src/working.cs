@@ -69,6 +69,14 @@ namespace XBT
 
 		}
 
+		public new void Close()
+		{									// callers close it from their own threads: it closes on its own,
+			if (InvokeRequired)				// before the caller goes on to its next window
+				Invoke(new MethodInvoker(base.Close));
+			else
+				base.Close();
+		}
+
 		private void butCancel_Click(object sender, System.EventArgs e)
 		{									// stop the search that runs, and say so
 			if (GetForm.theform.oThread != null) GetForm.theform.oThread.Abort();

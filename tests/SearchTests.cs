@@ -48,28 +48,24 @@ namespace XBT.Tests
 		public void CancelStopsTheSearchThatRuns()
 		{
 			using (XBTForm form = Harness.Start())
-			{
+			{								// the search waits on an image that nothing writes yet
 				string root = Path.Combine(Environment.CurrentDirectory, "games");
-				for (int i = 0; i < 300; i++)
-					Harness.FolderGame(root, "game" + i, "Game " + i);
+				Directory.CreateDirectory(root);
+				string fifo = Path.Combine(root, "slow.iso");
+				System.Diagnostics.Process.Start("mkfifo", fifo).WaitForExit();
 				Thread user = new Thread(() =>
-				{							// Cancel once the search has found a few games
-					Harness.WaitFor(() => Harness.Items(form).Length > 2, "a few games");
+				{
+					Harness.WaitFor(() => ((working)WorkingForm.theform).label1.Text == "Searching slow.iso (ISO)...", "the search waiting");
 					working work = (working)WorkingForm.theform;
-					work.Invoke((MethodInvoker)delegate { work.butCancel.PerformClick(); });
+					work.BeginInvoke((MethodInvoker)delegate { work.butCancel.PerformClick(); });
 				});
 				user.Start();
 
 				Search(form, root, true);
-				user.Join();
-				Harness.Saw("Canceled searching. Added ");
+				Harness.Saw("Canceled searching. No games found.");
+				new FileStream(fifo, FileMode.Open, FileAccess.ReadWrite).Dispose();
 				Harness.WaitFor(() => !form.rThread.IsAlive && !form.oThread.IsAlive, "the search stopped");
-				Harness.Call(form, "UpdateInfo");
-				int found = Harness.Items(form).Length;
-				Thread.Sleep(500);
-				Harness.Call(form, "UpdateInfo");
-				Assert.Equal(found, Harness.Items(form).Length);
-				Assert.InRange(found, 3, 299);
+				Assert.Empty(Harness.Items(form));
 				Assert.DoesNotContain(Harness.Seen, s => s.Contains("Completed searching"));
 			}
 		}
