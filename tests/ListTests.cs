@@ -82,23 +82,30 @@ namespace XBT.Tests
 			}
 		}
 
+		// a folder game and an ISO game on the disk, in the list and checked
+		static string[] TwoCheckedGames(XBTForm form)
+		{
+			string dir = Environment.CurrentDirectory;
+			string halo = Harness.FolderGame(dir, "halo_dir", "Halo");
+			string iso = Harness.IsoGame(dir, "jade.iso", "Jade");
+			Harness.Add(form, "Halo", 1024, halo);
+			Harness.Add(form, "Jade", 72704, dir, 0, "jade.iso");
+			Harness.Check(form, 0, 1);
+			return new[] { halo, iso };
+		}
+
 		[Fact]
 		public void DeleteCheckedTakesFolderAndIsoGamesOffTheDisk()
 		{
 			using (XBTForm form = Harness.Start())
 			{
-				string dir = Environment.CurrentDirectory;
-				string halo = Harness.FolderGame(dir, "halo_dir", "Halo");
-				string iso = Harness.IsoGame(dir, "jade.iso", "Jade");
-				Harness.Add(form, "Halo", 1024, halo);
-				Harness.Add(form, "Jade", 72704, dir, 0, "jade.iso");
-				Harness.Check(form, 0, 1);
+				string[] games = TwoCheckedGames(form);
 				Harness.Reply = f => DialogResult.Yes;
 				Harness.Click(form, "DeleteChecked_Click");
 				Harness.Saw("Are you sure you want to delete these 2 games from your drive?");
 				Harness.WaitFor(() => Harness.Items(form).Length == 0, "an empty list");
-				Assert.False(Directory.Exists(halo));
-				Assert.False(File.Exists(iso));
+				Assert.False(Directory.Exists(games[0]));
+				Assert.False(File.Exists(games[1]));
 			}
 		}
 
@@ -113,12 +120,7 @@ namespace XBT.Tests
 		{
 			using (XBTForm form = Harness.Start())
 			{
-				string dir = Environment.CurrentDirectory;
-				string halo = Harness.FolderGame(dir, "halo_dir", "Halo");
-				string iso = Harness.IsoGame(dir, "jade.iso", "Jade");
-				Harness.Add(form, "Halo", 1024, halo);
-				Harness.Add(form, "Jade", 72704, dir, 0, "jade.iso");
-				Harness.Check(form, 0, 1);
+				string[] games = TwoCheckedGames(form);
 				Harness.Reply = f =>
 				{
 					RenameXBE rename = f as RenameXBE;
@@ -131,9 +133,9 @@ namespace XBT.Tests
 
 				Harness.Click(form, "renameXBE_Click");
 				Harness.Saw("2 games renamed succesfully!");
-				Assert.Equal(new[] { "Halo 2", "Jade 2" }, Names(form).Zip(Harness.Items(form), (n, i) => i.Split('(')[0].Substring(8).Trim()));
-				Assert.Equal("Halo 2", Title(Path.Combine(halo, "default.xbe"), 0));
-				Assert.Equal("Jade 2", Title(iso, 35 * 2048));
+				Assert.Equal(new[] { "[0.00G] Halo 2 (" + games[0] + ")", "[0.00G] Jade 2 (" + Environment.CurrentDirectory + ")" }, Harness.Items(form));
+				Assert.Equal("Halo 2", Title(Path.Combine(games[0], "default.xbe"), 0));
+				Assert.Equal("Jade 2", Title(games[1], 35 * 2048));
 			}
 		}
 
