@@ -169,15 +169,22 @@ namespace XBT.Tests
 			return DialogResult.OK;
 		}
 
+		// a folder game and an ISO game in the list, exported by 'handler' with the columns named
+		static XBTForm ExportTwoGames(string handler, params string[] names)
+		{
+			XBTForm form = Harness.Start();
+			Harness.Add(form, "Halo", 1024, "/games/Halo");
+			Harness.Add(form, "Jade", 72704, "/games", 0, "jade.iso");
+			Harness.Reply = f => Columns(f, names);
+			Harness.Click(form, handler);
+			return form;
+		}
+
 		[Fact]
 		public void HtmlExportHoldsTheChosenColumnsOfEveryGame()
 		{
-			using (XBTForm form = Harness.Start())
+			using (XBTForm form = ExportTwoGames("ExportHTML_Click", "GameName", "Type"))
 			{
-				Harness.Add(form, "Halo", 1024, "/games/Halo");
-				Harness.Add(form, "Jade", 72704, "/games", 0, "jade.iso");
-				Harness.Reply = f => Columns(f, "GameName", "Type");
-				Harness.Click(form, "ExportHTML_Click");
 				string html = File.ReadAllText("XBTExport.html");
 				string[] cells = html.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("<center><b>") || l == "Halo" || l == "Jade" || l == "XBE" || l == "ISO").ToArray();
 				Assert.Equal(new[] { "<center><b>GameName</b></center>", "<center><b>Type</b></center>", "Halo", "XBE", "Jade", "ISO" }, cells);
@@ -194,12 +201,8 @@ namespace XBT.Tests
 		[Fact]
 		public void ExcelExportHoldsTheChosenColumnsOfEveryGame()
 		{
-			using (XBTForm form = Harness.Start())
+			using (XBTForm form = ExportTwoGames("ExportExcel_Click", "GameSize", "Type"))
 			{
-				Harness.Add(form, "Halo", 1024, "/games/Halo");
-				Harness.Add(form, "Jade", 72704, "/games", 0, "jade.iso");
-				Harness.Reply = f => Columns(f, "GameSize", "Type");
-				Harness.Click(form, "ExportExcel_Click");
 				Harness.Saw("XLS exported to XBTExport.xls succesfully.");
 				ISheet sheet;
 				using (FileStream xls = File.OpenRead("XBTExport.xls"))
