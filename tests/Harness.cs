@@ -25,8 +25,16 @@ namespace XBT.Tests
 			ManualResetEvent ready = new ManualResetEvent(false);
 			Thread answerer = new Thread(() =>
 			{
-				IntPtr handle = new Control().Handle;	// Mono's toolkit starts on this thread, which then gets the quit message of every Application.Exit
-				ready.Set();
+				try
+				{
+					IntPtr handle = new Control().Handle;	// Mono's toolkit starts on this thread, which then gets the quit message of every Application.Exit
+					new working().Dispose();				// the first one is slow: callers reach it 250 ms after starting its thread
+					new RenameXBE().Dispose();
+				}
+				finally
+				{
+					ready.Set();
+				}
 				Answer();
 			});
 			answerer.IsBackground = true;
@@ -100,6 +108,12 @@ namespace XBT.Tests
 			return Get<StatusBar>(form, "numGames").Text;
 		}
 
+		// waits until the list was shown again with 'status' and the database closed, as UpdateInfo leaves them
+		public static void Settled(XBTForm form, string status)
+		{
+			WaitFor(() => Status(form) == status && (System.Data.ConnectionState)Call(Get<object>(form, "objConn"), "get_State") == System.Data.ConnectionState.Closed, status);
+		}
+
 		public static void Check(XBTForm form, params int[] indices)
 		{
 			foreach (int i in indices)
@@ -165,9 +179,10 @@ namespace XBT.Tests
 
 		static void Answer()
 		{
+			List<Form> up = new List<Form>();
 			while (true)
 			{
-				Thread.Sleep(50);
+				Thread.Sleep(100);
 				List<Form> open = new List<Form>();
 				try
 				{
@@ -181,9 +196,11 @@ namespace XBT.Tests
 
 				lock (Lock)
 					Answered.RemoveAll(f => !f.Visible);		// closed: a dialog shown again is answered again
-				foreach (Form form in open)
+				List<Form> before = up;
+				up = open.FindAll(f => f != null && f.IsHandleCreated && f.Visible);
+				foreach (Form form in up)
 				{
-					if (form == null || form is XBTForm || form is working || !form.IsHandleCreated || !form.Visible)
+					if (form is XBTForm || form is working || !before.Contains(form))	// answered once it has been up a while, as a user would
 						continue;
 					lock (Lock)
 						if (Answered.Contains(form)) continue;

@@ -77,7 +77,8 @@ namespace XBT.Tests
 				Harness.Reply = f => DialogResult.Yes;
 				Harness.Click(form, "RemoveChecked_Click");
 				Harness.Saw("Are you sure you want to remove these 2 games?");
-				Harness.WaitFor(() => Harness.Items(form).SequenceEqual(new[] { "[0.00G] Jade (/games/Jade)" }), "Jade alone");
+				Harness.Settled(form, "1 game in database. (0.00G total)");
+				Assert.Equal(new[] { "[0.00G] Jade (/games/Jade)" }, Harness.Items(form));
 				Assert.True(File.Exists(Path.Combine(halo, "default.xbe")));
 			}
 		}
@@ -103,7 +104,8 @@ namespace XBT.Tests
 				Harness.Reply = f => DialogResult.Yes;
 				Harness.Click(form, "DeleteChecked_Click");
 				Harness.Saw("Are you sure you want to delete these 2 games from your drive?");
-				Harness.WaitFor(() => Harness.Items(form).Length == 0, "an empty list");
+				Harness.Settled(form, "0 games in database. (0.00G total)");
+				Assert.Empty(Harness.Items(form));
 				Assert.False(Directory.Exists(games[0]));
 				Assert.False(File.Exists(games[1]));
 			}

@@ -35,12 +35,11 @@ namespace XBT.Tests
 				Harness.Saw("Game \"Jade Empire\" already in database!");
 				Harness.Saw("Completed searching. Added 2 games!");
 
-				Harness.WaitFor(() => Harness.Items(form).Length == 3, "three games");
+				Harness.Settled(form, "3 games in database. (74.75K total)");
 				Assert.Equal(new[] {
 					"[1.02K] Fable (" + Path.Combine(root, "sub", "fable_dir") + ")",
 					"[1.02K] Halo (" + Path.Combine(root, "halo_dir") + ")",
 					"[72.70K] Jade Empire (" + root + ")" }, Harness.Items(form));
-				Assert.Equal("3 games in database. (74.75K total)", Harness.Status(form));
 			}
 		}
 

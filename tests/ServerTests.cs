@@ -17,9 +17,9 @@ namespace XBT.Tests
 		{
 			using (XBTForm first = Harness.Start("[Connectivity]\nEnableServer=True"))
 			{
-				Harness.Add(first, "Halo", 1024, "/games/Halo");
 				Harness.WaitFor(() => Listening(first), "the server");
-				File.WriteAllText("xbt.ini", "[Connectivity]\nServerPort=7701");
+				Harness.Add(first, "Halo", 1024, "/games/Halo");
+				File.WriteAllText("xbt.ini", "[General]\nLogging=False\n[Connectivity]\nServerPort=7701");	// one folder: only the first copy writes xbt.log
 				using (XBTForm second = new XBTForm())
 				{
 					Harness.Reply = f =>
