@@ -28,8 +28,6 @@ namespace XBT.Tests
 				try
 				{
 					IntPtr handle = new Control().Handle;	// Mono's toolkit starts on this thread, which then gets the quit message of every Application.Exit
-					new working().Dispose();				// the first one is slow: callers reach it 250 ms after starting its thread
-					new RenameXBE().Dispose();
 				}
 				finally
 				{
