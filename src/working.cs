@@ -13,8 +13,8 @@ namespace XBT
 		public working()
 		{
 			InitializeComponent();
-			IntPtr handle = this.butCancel.Handle;			// the hidden button's window is made on this thread, which handles its
-															// messages, though callers show it from theirs
+			IntPtr handle = this.Handle;					// the hidden button's window is made inside the window's, on this thread,
+			handle = this.butCancel.Handle;					// which handles its messages, though callers show it from theirs
 			WorkingForm.theform = this;						// callers reach the label, bar and button through it
 		}
 
@@ -55,7 +55,6 @@ namespace XBT
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(296, 78);
-			this.ControlBox = false;
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
 																		  this.butCancel,
 																		  this.progressBar1,

@@ -52,11 +52,16 @@ namespace XBT.Tests
 				Directory.CreateDirectory(root);
 				string fifo = Path.Combine(root, "slow.iso");
 				System.Diagnostics.Process.Start("mkfifo", fifo).WaitForExit();
+				bool shown = false;			// the whole button inside the window's client area, where a user sees it
 				Thread user = new Thread(() =>
 				{
 					Harness.WaitFor(() => ((working)WorkingForm.theform).label1.Text == "Searching slow.iso (ISO)...", "the search waiting");
 					working work = (working)WorkingForm.theform;
-					work.BeginInvoke((MethodInvoker)delegate { work.butCancel.PerformClick(); });
+					work.BeginInvoke((MethodInvoker)delegate
+					{
+						shown = work.butCancel.Visible && work.RectangleToScreen(work.ClientRectangle).Contains(work.butCancel.RectangleToScreen(work.butCancel.ClientRectangle));
+						work.butCancel.PerformClick();
+					});
 				});
 				user.Start();
 
@@ -64,6 +69,7 @@ namespace XBT.Tests
 				Harness.Saw("Canceled searching. No games found.");
 				new FileStream(fifo, FileMode.Open, FileAccess.ReadWrite).Dispose();
 				Harness.WaitFor(() => !form.rThread.IsAlive && !form.oThread.IsAlive, "the search stopped");
+				Assert.True(shown);
 				Assert.Empty(Harness.Items(form));
 				Assert.DoesNotContain(Harness.Seen, s => s.Contains("Completed searching"));
 			}
