@@ -1305,7 +1305,7 @@ namespace XBT
 				clientThread = new Thread(new ThreadStart(Connect));
 				clientThread.Name = "Master client thread";
 				clientThread.Start();					// connnect
-				do{}while (!clientThread.IsAlive);
+				do{}while (clientThread.ThreadState == ThreadState.Unstarted);
 
 				while (clientThread.IsAlive)
 				{										// animate bar while transfer is underway
@@ -1413,6 +1413,11 @@ namespace XBT
 					d_name = "";
 					Byte[] RecvBytes = new Byte[32767];
 					int x = s.Receive(RecvBytes, RecvBytes.Length, 0);
+					if (x == 0)						// the client hung up without disconnecting
+					{
+						s.Close();
+						break;
+					}
 					string returndata = System.Text.Encoding.ASCII.GetString(RecvBytes); 
 					returndata=returndata.Substring(0,x);
 
@@ -1646,7 +1651,7 @@ namespace XBT
 				Thread C_ListenerThread = new Thread(new ThreadStart(clistenclient));
 				C_ListenerThread.Name = "Client connected thread";
 				C_ListenerThread.Start();
-				do{}while (!C_ListenerThread.IsAlive);
+				do{}while (C_ListenerThread.ThreadState == ThreadState.Unstarted);
 			}
 			catch(SocketException serr)
 			{
@@ -1696,6 +1701,7 @@ namespace XBT
 					d_name = "";
 					Byte[] RecvBytes = new Byte[32767];
 					int x = s.Receive(RecvBytes, RecvBytes.Length, 0);
+					if (x == 0) break;				// the server hung up
 					string returndata = System.Text.Encoding.ASCII.GetString(RecvBytes); 
 					returndata=returndata.Substring(0,x);
 	
@@ -1761,7 +1767,7 @@ namespace XBT
 			catch (Exception e)
 			{
 				string err = e.Message;
-				Console.WriteLine(err);
+				MessageBox.Show("Client: Transfer error: " + err, sError);
 			}
 
 		}
@@ -1775,7 +1781,7 @@ namespace XBT
 			if (!Directory.Exists("userlists"))					// create userlists folder if it doesn't exist
 				Directory.CreateDirectory("userlists");
 
-			FileStream sFileStream = new FileStream("userlists/" + RemoteName + DateTime.Now.ToFileTime().ToString(), FileMode.Create, FileAccess.Write);
+			FileStream sFileStream = new FileStream("userlists/" + Path.GetFileName(RemoteName) + DateTime.Now.ToFileTime().ToString(), FileMode.Create, FileAccess.Write);
 			NetworkStream workerStream = new NetworkStream(workerSocket);
 
 			long file_size = Int32.Parse(shared_file_size);
@@ -1797,6 +1803,8 @@ namespace XBT
 
 																					// read from the socket stream and write to our file stream
 					int recbytes = workerStream.Read(Buffer, 0 ,Buffer.Length);
+					if (recbytes == 0)
+						throw new IOException("The server closed the connection before the whole list was received.");
 					sFileStream.Write(Buffer,0,recbytes);
 					file_transmitted_size += recbytes;
 
@@ -1937,6 +1945,7 @@ namespace XBT
 			catch(Exception e)
 			{
 				MessageBox.Show ("UpdateDataList: " + e.Message, sError);
+				objConn.Close();
 				return;
 			}
 		
@@ -1985,6 +1994,7 @@ namespace XBT
 			catch(Exception e)
 			{
 				MessageBox.Show("UpdateStatusBar: " + e.Message, sError);
+				objConn.Close();
 				return;
 			}
 
@@ -2057,7 +2067,7 @@ namespace XBT
 			rThread.Name = "Reading specific dir";
 			rThread.Start();
 
-			do{}while (!rThread.IsAlive);
+			do{}while (rThread.ThreadState == ThreadState.Unstarted);
 
 			while (rThread.IsAlive)
 			{
@@ -2652,8 +2662,9 @@ namespace XBT
 			
 				MessageBox.Show("XLS exported to XBTExport.xls succesfully. Please note: The spreadsheet may not open properly until you have closed XBThingy. This problem will be resolved in a future version.", sSuccess, MessageBoxButtons.OK, MessageBoxIcon.Information);
 			}
-			catch (Exception)
+			catch (Exception er)
 			{
+				MessageBox.Show("Excel export (saving XBTExport.xls): " + er.Message, sError);
 			}
 
 			GC.Collect();
@@ -2740,7 +2751,7 @@ namespace XBT
 						sw.WriteLine("	    <td bgcolor=black align=right>");
 					else
 						sw.WriteLine("	    <td bgcolor=black>");
-					sw.WriteLine("		"+ (txt != "" ? txt : "&nbsp;"));
+					sw.WriteLine("		"+ (txt != "" ? WebUtility.HtmlEncode(txt) : "&nbsp;"));
 					sw.WriteLine("	    </td>");
 				}
 				sw.WriteLine("	  </tr>");
@@ -2875,7 +2886,7 @@ namespace XBT
 					catch(Exception e2)
 					{
 						MessageBox.Show("RenameXBE DB call: " + e2.Message, sError);
-						dr.Close();
+						com.Dispose();
 						objConn.Close();
 						continue;
 					}
@@ -2950,7 +2961,7 @@ namespace XBT
 					catch(Exception e2)
 					{
 						MessageBox.Show("RenameDir DB call: " + e2.Message, sError);
-						dr.Close();
+						com.Dispose();
 						objConn.Close();
 						continue;
 					}

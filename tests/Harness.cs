@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Mono.Data.Sqlite;
 using XBT;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -91,6 +92,16 @@ namespace XBT.Tests
 			thread.Start();
 			if (!thread.Join(30000)) throw new TimeoutException("still running after 30 s");
 			if (error != null) throw error;
+		}
+
+		// changes games.mdb behind the program's back
+		public static void Sql(string sql)
+		{
+			using (SqliteConnection db = new SqliteConnection("Data Source=games.mdb"))
+			{
+				db.Open();
+				new SqliteCommand(sql, db).ExecuteNonQuery();
+			}
 		}
 
 		public static string[] Items(XBTForm form)

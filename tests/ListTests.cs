@@ -44,6 +44,23 @@ namespace XBT.Tests
 		}
 
 		[Fact]
+		public void AListThatCannotBeReadIsShownAgainOnceItCanBe()
+		{
+			using (XBTForm form = Harness.Start())
+			{
+				Harness.Add(form, "Halo", 1024, "/games/Halo");
+				Harness.Sql("ALTER TABLE games RENAME TO gone");
+				Harness.Get<ComboBox>(form, "comboBox1").SelectedIndex = 1;
+				Harness.Saw("UpdateDataList: SQLite error");
+				Harness.Sql("ALTER TABLE gone RENAME TO games");
+				Harness.Get<ComboBox>(form, "comboBox1").SelectedIndex = 0;
+				Assert.Equal(new[] { "[0.00G] Halo (/games/Halo)" }, Harness.Items(form));
+			}
+		}
+
+		const string ReadOnly = "CREATE TRIGGER readonly BEFORE UPDATE OF GameName, DirName ON games BEGIN SELECT RAISE(ABORT, 'read-only'); END";
+
+		[Fact]
 		public void SelectDeselectAndInvertCountTheSelection()
 		{
 			using (XBTForm form = Harness.Start())
@@ -138,6 +155,11 @@ namespace XBT.Tests
 				Assert.Equal(new[] { "[0.00G] Halo 2 (" + games[0] + ")", "[0.00G] Jade 2 (" + Environment.CurrentDirectory + ")" }, Harness.Items(form));
 				Assert.Equal("Halo 2", Title(Path.Combine(games[0], "default.xbe"), 0));
 				Assert.Equal("Jade 2", Title(games[1], 35 * 2048));
+
+				Harness.Sql(ReadOnly);
+				Harness.Click(form, "renameXBE_Click");
+				Harness.Saw("RenameXBE DB call: ");
+				Harness.Saw("No games renamed.");
 			}
 		}
 
@@ -158,6 +180,14 @@ namespace XBT.Tests
 				var rows = Harness.Get<System.Data.DataTable>(form, "listDT").Rows.Cast<System.Data.DataRow>();
 				Assert.Equal(new[] { "Fable", "Halo" }, rows.Select(r => r["DirName"]));
 				Assert.Equal(new[] { "Fable", "Halo" }, rows.Select(r => Path.GetFileName(r["FullDir"].ToString().TrimEnd('/'))));
+
+				Harness.Add(form, "Jade", 1024, Harness.FolderGame(dir, "jade_dir", "Jade"));
+				Harness.Click(form, "DeselectAll_Click");
+				Harness.Check(form, 2);
+				Harness.Sql(ReadOnly);
+				Harness.Click(form, "renameDirs_Click");
+				Harness.Saw("RenameDir DB call: ");
+				Harness.Saw("No directories renamed.");
 			}
 		}
 
@@ -191,6 +221,11 @@ namespace XBT.Tests
 				string[] cells = html.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("<center><b>") || l == "Halo" || l == "Jade" || l == "XBE" || l == "ISO").ToArray();
 				Assert.Equal(new[] { "<center><b>GameName</b></center>", "<center><b>Type</b></center>", "Halo", "XBE", "Jade", "ISO" }, cells);
 				Assert.DoesNotContain("/games", html);
+
+				Harness.Add(form, "<i>Fable</i>", 1024, "/games/Fable");
+				File.Delete("XBTExport.html");
+				Harness.Click(form, "ExportHTML_Click");
+				Assert.Contains("&lt;i&gt;Fable&lt;/i&gt;", File.ReadAllText("XBTExport.html"));
 
 				File.Delete("XBTExport.html");
 				Harness.Reply = f => Columns(f);
