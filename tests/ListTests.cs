@@ -58,8 +58,6 @@ namespace XBT.Tests
 			}
 		}
 
-		const string ReadOnly = "CREATE TRIGGER readonly BEFORE UPDATE OF GameName, DirName ON games BEGIN SELECT RAISE(ABORT, 'read-only'); END";
-
 		[Fact]
 		public void SelectDeselectAndInvertCountTheSelection()
 		{
@@ -127,6 +125,9 @@ namespace XBT.Tests
 				Assert.False(File.Exists(games[1]));
 			}
 		}
+
+		// makes the database refuse the renames' updates
+		const string ReadOnly = "CREATE TRIGGER readonly BEFORE UPDATE OF GameName, DirName ON games BEGIN SELECT RAISE(ABORT, 'read-only'); END";
 
 		static string Title(string file, int at)
 		{
