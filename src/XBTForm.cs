@@ -329,7 +329,7 @@ namespace XBT
 			// 
 			this.FileOptions.Index = 0;
 			this.FileOptions.Text = "&Options...";
-			this.FileOptions.Click += new System.EventHandler(this.menuItem6_Click);
+			this.FileOptions.Click += new System.EventHandler(this.FileOptions_Click);
 			// 
 			// FileConnectTo
 			// 
@@ -377,7 +377,7 @@ namespace XBT
 			// 
 			this.FileExit.Index = 6;
 			this.FileExit.Text = "E&xit";
-			this.FileExit.Click += new System.EventHandler(this.menuItem2_Click);
+			this.FileExit.Click += new System.EventHandler(this.FileExit_Click);
 			// 
 			// ViewMenu
 			// 
@@ -393,13 +393,13 @@ namespace XBT
 			// 
 			this.ViewMyList.Index = 0;
 			this.ViewMyList.Text = "&My List";
-			this.ViewMyList.Click += new System.EventHandler(this.menuItem21_Click);
+			this.ViewMyList.Click += new System.EventHandler(this.ViewMyList_Click);
 			// 
 			// ViewDownloaded
 			// 
 			this.ViewDownloaded.Index = 1;
 			this.ViewDownloaded.Text = "My &Downloaded Lists...";
-			this.ViewDownloaded.Click += new System.EventHandler(this.menuItem5_Click);
+			this.ViewDownloaded.Click += new System.EventHandler(this.ViewDownloaded_Click);
 			// 
 			// menuItem22
 			// 
@@ -494,7 +494,7 @@ namespace XBT
 			// 
 			this.HelpAbout.Index = 0;
 			this.HelpAbout.Text = "&About";
-			this.HelpAbout.Click += new System.EventHandler(this.menuItem4_Click);
+			this.HelpAbout.Click += new System.EventHandler(this.HelpAbout_Click);
 			// 
 			// XBTray
 			// 
@@ -1099,24 +1099,24 @@ namespace XBT
 				ServerPort = "7700";		// note: there is still no point in specifying a port 1024 or below,
 		}							// as IANA only assigns ports beyond this value.
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void FileExit_Click(object sender, System.EventArgs e)
 		{									//		Exit
 			Application.Exit();
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void HelpAbout_Click(object sender, System.EventArgs e)
 		{									//		About
 			help helpForm = new help();
 			helpForm.ShowDialog(this);
 		}
 
-		private void menuItem6_Click(object sender, System.EventArgs e)
+		private void FileOptions_Click(object sender, System.EventArgs e)
 		{									//		Options
 			options opts = new options();
 			opts.ShowDialog(this);
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void ViewDownloaded_Click(object sender, System.EventArgs e)
 		{									//		View My List(s)
 			SaveChecked();
 			
@@ -1127,7 +1127,7 @@ namespace XBT
 			}
 		}
 
-		private void menuItem21_Click(object sender, System.EventArgs e)
+		private void ViewMyList_Click(object sender, System.EventArgs e)
 		{									// my list
 			if (GameList != "games.mdb")
 			{

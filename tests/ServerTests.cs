@@ -142,7 +142,7 @@ namespace XBT.Tests
 					if (f is ViewLists) Harness.Get<Button>(f, "butOK").PerformClick();
 					return DialogResult.OK;
 				};
-				Harness.Click(form, "menuItem5_Click");
+				Harness.Click(form, "ViewDownloaded_Click");
 				Assert.Equal(2, Harness.Items(form).Length);
 
 				Harness.Reply = f =>
@@ -154,12 +154,12 @@ namespace XBT.Tests
 					}
 					return DialogResult.OK;
 				};
-				Harness.Click(form, "menuItem5_Click");
+				Harness.Click(form, "ViewDownloaded_Click");
 				Assert.Equal(new[] { "[0.00G] Theirs (/games/Theirs)" }, Harness.Items(form));
 				Assert.Equal("List diplayed: friend", form.statusBar1.Panels[0].Text);
 				Assert.DoesNotContain(buttons, b => b.Enabled);
 
-				Harness.Click(form, "menuItem21_Click");
+				Harness.Click(form, "ViewMyList_Click");
 				Assert.Equal(2, Harness.Items(form).Length);
 				Assert.Equal("List diplayed: local", form.statusBar1.Panels[0].Text);
 				Assert.All(buttons, b => Assert.True(b.Enabled));

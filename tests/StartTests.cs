@@ -68,7 +68,7 @@ namespace XBT.Tests
 		{
 			XBTForm form = Harness.Start(WithServer);
 			Harness.Reply = f => Options(f, true, 7705);
-			Harness.Click(form, "menuItem6_Click");
+			Harness.Click(form, "FileOptions_Click");
 			Harness.WaitFor(() => Listening(form, 7705), "the server moved to 7705");
 			Harness.Get<ComboBox>(form, "comboBox1").SelectedIndex = 2;
 			Harness.Get<ComboBox>(form, "comboBox2").SelectedIndex = 1;
@@ -89,7 +89,7 @@ namespace XBT.Tests
 				Assert.Equal("otherbox", form.ConnectToAddr);
 
 				Harness.Reply = f => Options(f, false, 7705);
-				Harness.Click(form, "menuItem6_Click");
+				Harness.Click(form, "FileOptions_Click");
 				Assert.Equal("Server disabled.", form.statusBar1.Panels[1].Text);
 				Assert.False(form.ServerIsUp());
 			}
@@ -103,7 +103,7 @@ namespace XBT.Tests
 				XBTForm form = Harness.Start(WithServer);
 				Harness.WaitFor(() => Listening(form, 7700), "the server");
 				form.Show();
-				Harness.Click(form, "menuItem2_Click");
+				Harness.Click(form, "FileExit_Click");
 				Assert.True(form.IsDisposed);
 			});
 			Assert.Contains("EnableServer=True", File.ReadAllText("xbt.ini"));
@@ -118,7 +118,7 @@ namespace XBT.Tests
 				XBTForm form = Harness.Start();
 				Harness.Click(form, "Opacity50_Click");
 				Assert.Equal(0.5, form.Opacity, 2);
-				Harness.Click(form, "menuItem4_Click");
+				Harness.Click(form, "HelpAbout_Click");
 				Harness.Saw("help: About XBThingy! v0.7.1");
 				Harness.Click(form, "ContextShow_Click");
 				Assert.True(form.Visible);
