@@ -99,7 +99,7 @@ namespace XBT
 
 		// ------ Menu/UI Objects -------
 		private System.Windows.Forms.StatusBar numGames;
-	    private System.Windows.Forms.CheckedListBox testList;
+	    private System.Windows.Forms.CheckedListBox listGames;
 		private System.Windows.Forms.Button SelectAll;
 		private System.Windows.Forms.Button DeselectAll;
 		private System.Windows.Forms.Button InvertChecked;
@@ -280,7 +280,7 @@ namespace XBT
 			this.ServerPanel = new System.Windows.Forms.StatusBarPanel();
 			this.AddDir = new System.Windows.Forms.Button();
 			this.numGames = new System.Windows.Forms.StatusBar();
-			this.testList = new System.Windows.Forms.CheckedListBox();
+			this.listGames = new System.Windows.Forms.CheckedListBox();
 			this.SelectAll = new System.Windows.Forms.Button();
 			this.DeselectAll = new System.Windows.Forms.Button();
 			this.InvertChecked = new System.Windows.Forms.Button();
@@ -563,19 +563,19 @@ namespace XBT
 			this.numGames.Size = new System.Drawing.Size(528, 22);
 			this.numGames.TabIndex = 8;
 			// 
-			// testList
+			// listGames
 			// 
-			this.testList.Anchor = (((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+			this.listGames.Anchor = (((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
 				| System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.testList.CheckOnClick = true;
-			this.testList.ColumnWidth = 200;
-			this.testList.HorizontalScrollbar = true;
-			this.testList.Name = "testList";
-			this.testList.ScrollAlwaysVisible = true;
-			this.testList.Size = new System.Drawing.Size(381, 334);
-			this.testList.TabIndex = 9;
-			this.testList.SelectedIndexChanged += new System.EventHandler(this.testList_SelectedIndexChanged);
+			this.listGames.CheckOnClick = true;
+			this.listGames.ColumnWidth = 200;
+			this.listGames.HorizontalScrollbar = true;
+			this.listGames.Name = "listGames";
+			this.listGames.ScrollAlwaysVisible = true;
+			this.listGames.Size = new System.Drawing.Size(381, 334);
+			this.listGames.TabIndex = 9;
+			this.listGames.SelectedIndexChanged += new System.EventHandler(this.listGames_SelectedIndexChanged);
 			// 
 			// SelectAll
 			// 
@@ -791,7 +791,7 @@ namespace XBT
 																		  this.AddDir,
 																		  this.numGames,
 																		  this.statusBar1,
-																		  this.testList});
+																		  this.listGames});
 			this.Menu = this.mainMenu1;
 			this.MinimumSize = new System.Drawing.Size(425, 400);
 			this.Name = "XBTForm";
@@ -855,7 +855,7 @@ namespace XBT
 			
 			com.Dispose();
 
-			foreach (int i in testList.CheckedIndices)
+			foreach (int i in listGames.CheckedIndices)
 			{														// loop through checked indices and set the database
 				com = new OleDbCommand("UPDATE games SET Checked=1 WHERE id=" + listDT.Rows[i]["ID"].ToString(), objConn);
 				com.ExecuteNonQuery();
@@ -894,7 +894,7 @@ namespace XBT
 
 			foreach (DataRow dat in listDT.Rows)
 			{
-				testList.SetItemChecked(Convert.ToInt32(dat["Index"]), (dat["Checked"].ToString() == "1" ? true : false));
+				listGames.SetItemChecked(Convert.ToInt32(dat["Index"]), (dat["Checked"].ToString() == "1" ? true : false));
 			}
 
 			objConn.Close();
@@ -1916,18 +1916,18 @@ namespace XBT
 
 		private void UpdateDataList()
 		{
-			keepChecked = new short[testList.Items.Count];	// preserver any checked values during the re-populating
+			keepChecked = new short[listGames.Items.Count];	// preserver any checked values during the re-populating
 			int j=0;
 
 			// save checked
 
-			foreach (int checkedIndex in testList.CheckedIndices)
+			foreach (int checkedIndex in listGames.CheckedIndices)
 			{
 				keepChecked[j++] = Convert.ToInt16(listDT.Rows[checkedIndex]["ID"].ToString());
 			}
 
 			listDT.Clear();								// now we need to clear the objects...
-			testList.Items.Clear();
+			listGames.Items.Clear();
 
 			if (objConn == null) SetConnectionString();	// overkill, but just in case?
 
@@ -1973,7 +1973,7 @@ namespace XBT
 			// update index list				// loop through and add the currently 'in-db' games
 			for (i=0;i<listDT.Rows.Count;i++)
 			{
-				this.testList.Items.Add("[" + String.Format("{0:0.00}", 
+				this.listGames.Items.Add("[" + String.Format("{0:0.00}", 
 					Convert.ToDouble(listDT.Rows[i]["GameSize"].ToString()) / sizeUnits).ToString() + sizeAbbr + "] " + 
 					listDT.Rows[i]["GameName"] + " (" + listDT.Rows[i]["FullDir"] + ")",
 					IsChecked(Convert.ToInt16(listDT.Rows[i]["ID"].ToString())) ? CheckState.Checked : CheckState.Unchecked);
@@ -2009,13 +2009,13 @@ namespace XBT
 					" total)";
 			}
 			
-			if (testList.CheckedIndices.Count > 0)
+			if (listGames.CheckedIndices.Count > 0)
 			{
-				numGames.Text += " - " + testList.CheckedIndices.Count + " selected (";
+				numGames.Text += " - " + listGames.CheckedIndices.Count + " selected (";
 
 				double totalSel = 0;
 
-				foreach (int i in testList.CheckedIndices)
+				foreach (int i in listGames.CheckedIndices)
 				{
 					totalSel += Convert.ToDouble(listDT.Rows[i]["GameSize"].ToString());
 				}
@@ -2382,10 +2382,10 @@ namespace XBT
 
 		private void SelectAll_Click(object sender, System.EventArgs e)
 		{
-			for (int i=0; i<testList.Items.Count;i++)
+			for (int i=0; i<listGames.Items.Count;i++)
 			{
-				if (!testList.GetItemChecked(i))
-					testList.SetItemCheckState(i, CheckState.Checked);
+				if (!listGames.GetItemChecked(i))
+					listGames.SetItemCheckState(i, CheckState.Checked);
 			}
 
 			UpdateStatusBar();
@@ -2393,10 +2393,10 @@ namespace XBT
 
 		private void DeselectAll_Click(object sender, System.EventArgs e)
 		{
-			for (int i=0; i<testList.Items.Count;i++)
+			for (int i=0; i<listGames.Items.Count;i++)
 			{
-				if (testList.GetItemChecked(i))
-					testList.SetItemCheckState(i, CheckState.Unchecked);
+				if (listGames.GetItemChecked(i))
+					listGames.SetItemCheckState(i, CheckState.Unchecked);
 			}
 
 			UpdateStatusBar();
@@ -2404,12 +2404,12 @@ namespace XBT
 
 		private void InvertChecked_Click(object sender, System.EventArgs e)
 		{
-			for (int i=0; i<testList.Items.Count;i++)
+			for (int i=0; i<listGames.Items.Count;i++)
 			{
-				if (testList.GetItemChecked(i))
-					testList.SetItemCheckState(i, CheckState.Unchecked);
+				if (listGames.GetItemChecked(i))
+					listGames.SetItemCheckState(i, CheckState.Unchecked);
 				else
-					testList.SetItemCheckState(i, CheckState.Checked);
+					listGames.SetItemCheckState(i, CheckState.Checked);
 			}
 
 			UpdateStatusBar();
@@ -2417,7 +2417,7 @@ namespace XBT
 
 		private void RemoveChecked_Click(object sender, System.EventArgs e)
 		{									// start thread
-			int checkedCount = testList.CheckedIndices.Count;
+			int checkedCount = listGames.CheckedIndices.Count;
 			bool OK = false;
 
 			if (checkedCount == 0)
@@ -2432,7 +2432,7 @@ namespace XBT
 			}
 			else
 			{
-				if (MessageBox.Show("Are you sure you want to remove \""+listDT.Rows[testList.CheckedIndices[0]]["GameName"]+"\" (from "+listDT.Rows[testList.CheckedIndices[0]]["FullDir"]+")?", "Remove Confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+				if (MessageBox.Show("Are you sure you want to remove \""+listDT.Rows[listGames.CheckedIndices[0]]["GameName"]+"\" (from "+listDT.Rows[listGames.CheckedIndices[0]]["FullDir"]+")?", "Remove Confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 					OK = true;
 			}
 
@@ -2455,12 +2455,12 @@ namespace XBT
 
 		private void ThreadRemoveStuff()
 		{
-			int checkedCount = testList.CheckedIndices.Count;
-			((working)WorkingForm.theform).progressBar1.Maximum = testList.CheckedItems.Count + 1;
+			int checkedCount = listGames.CheckedIndices.Count;
+			((working)WorkingForm.theform).progressBar1.Maximum = listGames.CheckedItems.Count + 1;
 
 			((working)WorkingForm.theform).label1.Text = "Removing games...";
 																// loop through checked games, 
-			foreach (int i in testList.CheckedIndices)			// user's already been asked if wants to remove...
+			foreach (int i in listGames.CheckedIndices)			// user's already been asked if wants to remove...
 			{													// so don't ask again.
 				((working)WorkingForm.theform).progressBar1.Value += 1;
 				RemoveGame(Convert.ToInt32(listDT.Rows[i]["ID"].ToString()), (checkedCount == 1 ? false : true));
@@ -2474,7 +2474,7 @@ namespace XBT
 
 		private void DeleteChecked_Click(object sender, System.EventArgs e)
 		{									// ask, start thread
-			int checkedCount = testList.CheckedIndices.Count;
+			int checkedCount = listGames.CheckedIndices.Count;
 			bool OK = false;
 
 			if (checkedCount == 0)
@@ -2487,7 +2487,7 @@ namespace XBT
 				if (MessageBox.Show("Are you sure you want to delete these "+checkedCount+" games from your drive? (This operation is irreversable)", "Delete Confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 					OK = true;
 			}			
-			else if (MessageBox.Show("Are you sure you want to delete \""+listDT.Rows[testList.CheckedIndices[0]]["GameName"]+"\" from your drive? (This operation is irreversable)", "Delete Confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+			else if (MessageBox.Show("Are you sure you want to delete \""+listDT.Rows[listGames.CheckedIndices[0]]["GameName"]+"\" from your drive? (This operation is irreversable)", "Delete Confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 					OK = true;
 
 			if (!OK) return;								// he clicked NO
@@ -2509,12 +2509,12 @@ namespace XBT
 
 		private void ThreadDeleteStuff()
 		{
-			int checkedCount = testList.CheckedIndices.Count;
-			((working)WorkingForm.theform).progressBar1.Maximum = testList.CheckedItems.Count + 1;
+			int checkedCount = listGames.CheckedIndices.Count;
+			((working)WorkingForm.theform).progressBar1.Maximum = listGames.CheckedItems.Count + 1;
 
 			((working)WorkingForm.theform).label1.Text="Deleting...";
 																// loop through checked games
-			foreach (int i in testList.CheckedIndices)
+			foreach (int i in listGames.CheckedIndices)
 			{
 				((working)WorkingForm.theform).progressBar1.Value += 1;
 																// delete the elements
@@ -2538,7 +2538,7 @@ namespace XBT
 			UpdateInfo();
 		}
 
-		private void testList_SelectedIndexChanged(object sender, System.EventArgs e)
+		private void listGames_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			UpdateStatusBar();
 		}
@@ -2835,13 +2835,13 @@ namespace XBT
 		{									// Rename selected game
 			int hit = 0;
 
-			if (testList.CheckedIndices.Count == 0)
+			if (listGames.CheckedIndices.Count == 0)
 			{
 				MessageBox.Show("Please select 1 or more games first.", sError, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
 			}
 
-			foreach (int i in new System.Collections.ArrayList(testList.CheckedIndices))
+			foreach (int i in new System.Collections.ArrayList(listGames.CheckedIndices))
 			{
 				Thread renameForm = new Thread(new ThreadStart(LaunchRenameXBE));
 				renameForm.Name = "Launch rename xbe form";
@@ -2915,7 +2915,7 @@ namespace XBT
 			int hit = 0;
 			string newFullDir;
 
-			if (testList.CheckedIndices.Count == 0)
+			if (listGames.CheckedIndices.Count == 0)
 			{
 				MessageBox.Show("Please select 1 or more games first.", sError, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
@@ -2927,7 +2927,7 @@ namespace XBT
 			do {}while (!renameForm.IsAlive || renameForm.ThreadState == ThreadState.Unstarted);
 			renameForm.Join(100);
 
-			foreach (int i in new System.Collections.ArrayList(testList.CheckedIndices))
+			foreach (int i in new System.Collections.ArrayList(listGames.CheckedIndices))
 			{
 				((working)WorkingForm.theform).label1.Text = "Renaming to " + listDT.Rows[i]["GameName"].ToString() + "...";
 

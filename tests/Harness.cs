@@ -106,7 +106,7 @@ namespace XBT.Tests
 
 		public static string[] Items(XBTForm form)
 		{
-			CheckedListBox list = Get<CheckedListBox>(form, "testList");
+			CheckedListBox list = Get<CheckedListBox>(form, "listGames");
 			string[] items = new string[list.Items.Count];
 			list.Items.CopyTo(items, 0);
 			return items;
@@ -126,7 +126,7 @@ namespace XBT.Tests
 		public static void Check(XBTForm form, params int[] indices)
 		{
 			foreach (int i in indices)
-				Get<CheckedListBox>(form, "testList").SetItemChecked(i, true);
+				Get<CheckedListBox>(form, "listGames").SetItemChecked(i, true);
 		}
 
 		// waits until a window whose texts hold 'text' was answered

@@ -40,7 +40,7 @@ namespace XBT.Tests
 			using (form = new XBTForm())
 			{
 				Assert.Equal("2 games in database. (3.00G total)", Harness.Status(form));
-				Assert.Equal(new[] { 1 }, Harness.Get<CheckedListBox>(form, "testList").CheckedIndices.Cast<int>());
+				Assert.Equal(new[] { 1 }, Harness.Get<CheckedListBox>(form, "listGames").CheckedIndices.Cast<int>());
 			}
 		}
 
