@@ -105,7 +105,7 @@ namespace XBT
 			main.RemoveChecked.Enabled = false;
 			main.DeleteChecked.Enabled = false;
 
-			main.statusBar1.Panels[0].Text = "List diplayed: " + listLists.SelectedItem;
+			main.MainPanel.Text = "List diplayed: " + listLists.SelectedItem;
 			DialogResult = DialogResult.OK;
 		}
 	}

@@ -180,7 +180,7 @@ namespace XBT
 															// date logged	
 			Log("Database initialized ("+DateTime.Now.ToString()+")");
 															// note in log
-			statusBar1.Panels[0].Text = "List diplayed: local";
+			MainPanel.Text = "List diplayed: local";
 															// note in the statusbar we are displaying local list
 			Server = Client = cServer = cClient = null;		// invalidate any open sockets
 
@@ -1143,7 +1143,7 @@ namespace XBT
 				RemoveChecked.Enabled = true;
 				AddDir.Enabled = true;
 
-				statusBar1.Panels[0].Text = "List diplayed: local";
+				MainPanel.Text = "List diplayed: local";
 			}
 		}
 
@@ -1373,7 +1373,7 @@ namespace XBT
 
 				Log("Server "+server+" is running on port "+ServerPort+"...");
 
-				statusBar1.Panels[1].Text = "Server listening on port " + ServerPort;
+				ServerPanel.Text = "Server listening on port " + ServerPort;
 			
 				while (Server != null)
 				{
@@ -1433,7 +1433,7 @@ namespace XBT
 						login_client_machine=cmdList[1];
 						Log("Server: Client connected. User: "+login_client_machine+" IP: "+s.RemoteEndPoint.ToString().Split(':')[0]);
 
-						statusBar1.Panels[1].Text = "User '"+login_client_machine+"' connected.";
+						ServerPanel.Text = "User '"+login_client_machine+"' connected.";
 
 						FileInfo v = new FileInfo("games.mdb");
 						v.Open(FileMode.Open, FileAccess.Read).Close();
@@ -1463,7 +1463,7 @@ namespace XBT
 						liststring = System.Text.Encoding.ASCII.GetBytes(d_name);
 						
 						Log("Server: Games list requested.");
-						statusBar1.Panels[1].Text = "Sending game list.";
+						ServerPanel.Text = "Sending game list.";
 						s.Send( liststring, liststring.Length, 0);
 					}
 					else if (command=="NOOP")
@@ -1476,7 +1476,7 @@ namespace XBT
 
 						Log("Server: Client disconnected.");
 
-						statusBar1.Panels[1].Text = "Server listening on port " + ServerPort;
+						ServerPanel.Text = "Server listening on port " + ServerPort;
 
 						s.Send( liststring, liststring.Length, 0);
 						s.Close();
@@ -1491,7 +1491,7 @@ namespace XBT
 						
 						Log("Server: Games list sent succesfully");
 
-						statusBar1.Panels[1].Text = "Games list received by client.";
+						ServerPanel.Text = "Games list received by client.";
 						
 						s.Send( liststring, liststring.Length, 0);
 
@@ -1625,7 +1625,7 @@ namespace XBT
 					if (Thread.CurrentThread != serverThread) serverThread.Join();
 				}
 
-				statusBar1.Panels[1].Text="Server disabled.";
+				ServerPanel.Text="Server disabled.";
 			}
 		}
 

@@ -12,7 +12,7 @@ namespace XBT.Tests
 	{
 		static bool Listening(XBTForm form)
 		{
-			return form.statusBar1.Panels[1].Text == "Server listening on port 7700";
+			return form.ServerPanel.Text == "Server listening on port 7700";
 		}
 
 		[Fact]
@@ -120,7 +120,7 @@ namespace XBT.Tests
 				{
 					XBTForm second = new XBTForm();
 					Harness.Saw("Unable to bind server to port 7700");
-					Harness.WaitFor(() => second.statusBar1.Panels[1].Text == "Server disabled.", "the server off");
+					Harness.WaitFor(() => second.ServerPanel.Text == "Server disabled.", "the server off");
 					second.Dispose();
 				});
 			}
@@ -156,12 +156,12 @@ namespace XBT.Tests
 				};
 				Harness.Click(form, "ViewDownloaded_Click");
 				Assert.Equal(new[] { "[0.00G] Theirs (/games/Theirs)" }, Harness.Items(form));
-				Assert.Equal("List diplayed: friend", form.statusBar1.Panels[0].Text);
+				Assert.Equal("List diplayed: friend", form.MainPanel.Text);
 				Assert.DoesNotContain(buttons, b => b.Enabled);
 
 				Harness.Click(form, "ViewMyList_Click");
 				Assert.Equal(2, Harness.Items(form).Length);
-				Assert.Equal("List diplayed: local", form.statusBar1.Panels[0].Text);
+				Assert.Equal("List diplayed: local", form.MainPanel.Text);
 				Assert.All(buttons, b => Assert.True(b.Enabled));
 			}
 		}

@@ -13,7 +13,7 @@ namespace XBT.Tests
 
 		static bool Listening(XBTForm form, int port)
 		{
-			return form.statusBar1.Panels[1].Text == "Server listening on port " + port;
+			return form.ServerPanel.Text == "Server listening on port " + port;
 		}
 
 		[Fact]
@@ -23,7 +23,7 @@ namespace XBT.Tests
 			{
 				Assert.Empty(Harness.Items(form));
 				Assert.Equal("0 games in database. (0.00G total)", Harness.Status(form));
-				Assert.Equal("List diplayed: local", form.statusBar1.Panels[0].Text);
+				Assert.Equal("List diplayed: local", form.MainPanel.Text);
 				Harness.WaitFor(() => Listening(form, 7700), "the server");
 			}
 		}
@@ -90,7 +90,7 @@ namespace XBT.Tests
 
 				Harness.Reply = f => Options(f, false, 7705);
 				Harness.Click(form, "FileOptions_Click");
-				Assert.Equal("Server disabled.", form.statusBar1.Panels[1].Text);
+				Assert.Equal("Server disabled.", form.ServerPanel.Text);
 				Assert.False(form.ServerIsUp());
 			}
 		}
