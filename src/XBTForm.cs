@@ -32,8 +32,6 @@ namespace XBT
 		private static string searchingNextDirs = "Searching for games...";
 
 		public string GameList = "games.mdb";
-		private OleDbDataAdapter objAdapter1 = new OleDbDataAdapter();
-		private DataSet objDataset1 = new DataSet();
 		private DataTable listDT = new DataTable();
 
 		private static string searchDir;								// used to specify the dir we will be searching (so we can search subdirs, too)
@@ -63,7 +61,6 @@ namespace XBT
 		private string shared_file_size = "1";							
 		private string login_client_machine;							
 		private string RemoteName;												
-		private string[] DFSCommandList;
 		private Thread serverThread;
 		private Thread clientThread;
 		private int TotalClientsConnected = 0;
@@ -1350,7 +1347,6 @@ namespace XBT
 				IPHostEntry iphstent;
 				iphstent=Dns.Resolve(Dns.GetHostName());
 
-				string[] aliases = iphstent.Aliases;
 				IPAddress[] addr = iphstent.AddressList;
 
 				Log("Starting server on "+addr[0]+" ("+DateTime.Now.ToString()+")");
@@ -1382,9 +1378,9 @@ namespace XBT
 					if (Client.Connected)
 					{
 						TotalClientsConnected++;
-						Thread clientThread = new Thread(new ThreadStart(listenclient));
-						clientThread.Name = "Client connectivity thread";
-						clientThread.Start();
+						Thread connectionThread = new Thread(new ThreadStart(listenclient));
+						connectionThread.Name = "Client connectivity thread";
+						connectionThread.Start();
 					}
 				}
 			}
@@ -1421,12 +1417,9 @@ namespace XBT
 					string returndata = System.Text.Encoding.ASCII.GetString(RecvBytes); 
 					returndata=returndata.Substring(0,x);
 
-					cmdList = null;
 					cmdList = returndata.Split(' ');
 					string command = cmdList[0];
 
-					liststring = null;
-					liststring = new byte[32767];
 					string sendback = "";
 					if (command == "USER")
 					{
@@ -1534,19 +1527,13 @@ namespace XBT
 
 		private void ClientDownloadingFromServer(string[] cmdList, Socket s)
 		{
-			DFSCommandList = cmdList;
-			string[] sData = new String[5];
-
-			Socket workerSocket = s;
 			string sFileName = "";
 
-			for (int i=1;i<(DFSCommandList.Length-1);i++)
+			for (int i=1;i<(cmdList.Length-1);i++)
 			{
-				sFileName+=" "+DFSCommandList[i];
+				sFileName+=" "+cmdList[i];
 			}
 			sFileName=sFileName.Trim();
-			
-			string x = DFSCommandList[DFSCommandList.Length-1];
 
 			if (!IsSharedFile(sFileName))
 			{
@@ -1562,18 +1549,10 @@ namespace XBT
 				long file_transmitted_size = 0;
 				int sendbytes = 0;
 			
-				sData[0] = sFileName;
-				sData[1] = file_size.ToString();
-				sData[2] = "0";
-				sData[3] = "";
-				sData[4] = login_client_machine;
-			
 				byte [] Buffer = new byte[1024];
 
-				int starttick = System.Environment.TickCount;
-
 				FileStream sFileStream = new FileStream(sFileName, FileMode.Open, FileAccess.Read);
-				NetworkStream workerStream = new NetworkStream(workerSocket);
+				NetworkStream workerStream = new NetworkStream(s);
 
 				while( (file_transmitted_size < file_size) & (workerStream.CanWrite))
 				{
@@ -1581,14 +1560,10 @@ namespace XBT
 					workerStream.Write(Buffer,0,sendbytes);
 	
 					file_transmitted_size = file_transmitted_size + sendbytes;
-					string percents = ((int)((((double)(file_transmitted_size))/((double)(file_size)))*100)).ToString() + "%";
 				}
 
 				workerStream.Close();
 				sFileStream.Close();
-
-				int endtick = System.Environment.TickCount;
-
 
 			}
 			catch (Exception e)
@@ -1677,11 +1652,8 @@ namespace XBT
 				return;
 			}
 		
-			string returndata = "CLIENT_DISCONNECTING ";
-
-			Byte[] RecvBytes = new Byte[1024];
-			RecvBytes = System.Text.Encoding.ASCII.GetBytes(returndata); 
-			cClient.Send( RecvBytes, RecvBytes.Length, 0);
+			Byte[] sendBytes = System.Text.Encoding.ASCII.GetBytes("CLIENT_DISCONNECTING ");
+			cClient.Send( sendBytes, sendBytes.Length, 0);
 			Log("Client: Connection closed.");
 			cClient = null;
 		}
@@ -1689,9 +1661,8 @@ namespace XBT
 		private void clistenclient()
 		{
 			Socket s = cClient;
-			string d_name = server;
-
-			Byte[] liststring = System.Text.Encoding.ASCII.GetBytes("CLIENT "+d_name);
+			string d_name;
+			Byte[] liststring;
 
 			try
 			{
@@ -1705,13 +1676,9 @@ namespace XBT
 					string returndata = System.Text.Encoding.ASCII.GetString(RecvBytes); 
 					returndata=returndata.Substring(0,x);
 	
-					cmdList = null;
 					cmdList = returndata.Split(' ');
 					string command = cmdList[0];
 	
-					liststring = null;
-					liststring = new byte[32767];
-
 					if (command == "SERVER")
 					{
 						Log("Client: Connected to server");
@@ -1748,7 +1715,6 @@ namespace XBT
 					else if (command == "GETOK")
 					{
 						d_name = "BEGINSEND "+shared_file_path+" "+shared_file_size;
-						liststring = new byte[1024];
 						liststring = System.Text.Encoding.ASCII.GetBytes(d_name);
 
 						Log("Client: File receive request succesful. Initiating transfer...");
@@ -1766,33 +1732,23 @@ namespace XBT
 			}
 			catch (Exception e)
 			{
-				string err = e.Message;
-				MessageBox.Show("Client: Transfer error: " + err, sError);
+				MessageBox.Show("Client: Transfer error: " + e.Message, sError);
 			}
 
 		}
 		
 		private void CLIENT_DOWNLOADING(Socket s)
 		{
-			Socket workerSocket=s;
 																// write a file with the same name as the list we just got.
-			string[] sData = new String[5];
 
 			if (!Directory.Exists("userlists"))					// create userlists folder if it doesn't exist
 				Directory.CreateDirectory("userlists");
 
 			FileStream sFileStream = new FileStream("userlists/" + Path.GetFileName(RemoteName) + DateTime.Now.ToFileTime().ToString(), FileMode.Create, FileAccess.Write);
-			NetworkStream workerStream = new NetworkStream(workerSocket);
+			NetworkStream workerStream = new NetworkStream(s);
 
 			long file_size = Int32.Parse(shared_file_size);
 			long file_transmitted_size = 0;
-			
-			sData[0] = shared_file_name;
-			sData[1] = file_size.ToString();
-			
-			sData[2] = "0";
-			sData[3] = "";
-			sData[4] = "";
 
 			byte [] Buffer;
 			try
@@ -1807,20 +1763,12 @@ namespace XBT
 						throw new IOException("The server closed the connection before the whole list was received.");
 					sFileStream.Write(Buffer,0,recbytes);
 					file_transmitted_size += recbytes;
-
-					int percent = (int)(((double)(file_transmitted_size))/((double)(file_size))*100);
-					string percents = (percent).ToString() + "%";
 				}
 				workerStream.Close();
 				sFileStream.Close();
 
-				string data = "FILEOK";
-				Byte[] RecvBytes = new Byte[1024];
-
-				RecvBytes = new byte[1024];
-
-				RecvBytes = System.Text.Encoding.ASCII.GetBytes(data); 
-				workerSocket.Send(RecvBytes, RecvBytes.Length, 0);			
+				Byte[] sendBytes = System.Text.Encoding.ASCII.GetBytes("FILEOK");
+				s.Send(sendBytes, sendBytes.Length, 0);			
 
 			}
 			catch (Exception e)

@@ -113,8 +113,4 @@ namespace System.Data.OleDb
 			reader.Close();
 		}
 	}
-
-	public class OleDbDataAdapter
-	{
-	}
 }
