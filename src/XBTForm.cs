@@ -891,7 +891,7 @@ namespace XBT
 
 			foreach (DataRow dat in listDT.Rows)
 			{
-				listGames.SetItemChecked(Convert.ToInt32(dat["Index"]), (dat["Checked"].ToString() == "1" ? true : false));
+				listGames.SetItemChecked(Convert.ToInt32(dat["Index"]), dat["Checked"].ToString() == "1");
 			}
 
 			objConn.Close();
@@ -997,7 +997,7 @@ namespace XBT
 					else if (line[0] == "Logging")
 						EnableLogging = Convert.ToBoolean((line[1] == "False" || line[1] == "True") ? line[1] : "True");
 					else if (line[0] == "Opacity")
-						SetOpacity(Convert.ToDouble(String.Format("{0:0.0}", line[1])));
+						SetOpacity(Convert.ToDouble(line[1]));
 				}
 				else if (currentSection == "Connectivity")
 				{
@@ -1880,7 +1880,7 @@ namespace XBT
 			if (objConn == null) SetConnectionString();	// overkill, but just in case?
 
 			objConn.Open();	
-			totalSize = Convert.ToUInt64(0);				// re-querying resets the total size
+			totalSize = 0;				// re-querying resets the total size
 
 			string query = "SELECT * FROM games ORDER BY " + SortBy + " " + AscDesc;
 			OleDbCommand com = new OleDbCommand(query, objConn);
@@ -1922,7 +1922,7 @@ namespace XBT
 			for (i=0;i<listDT.Rows.Count;i++)
 			{
 				this.listGames.Items.Add("[" + String.Format("{0:0.00}", 
-					Convert.ToDouble(listDT.Rows[i]["GameSize"].ToString()) / sizeUnits).ToString() + sizeAbbr + "] " + 
+					Convert.ToDouble(listDT.Rows[i]["GameSize"].ToString()) / sizeUnits) + sizeAbbr + "] " + 
 					listDT.Rows[i]["GameName"] + " (" + listDT.Rows[i]["FullDir"] + ")",
 					IsChecked(Convert.ToInt16(listDT.Rows[i]["ID"].ToString())) ? CheckState.Checked : CheckState.Unchecked);
 			}
@@ -2009,7 +2009,7 @@ namespace XBT
 		private void ThreadReadDir()
 		{
 			this.Cursor = Cursors.WaitCursor;
-			searchDir = dirBrowse.DirectoryPath.ToString();
+			searchDir = dirBrowse.DirectoryPath;
 			GamesAdded = 0;
 			rThread = new Thread(new ThreadStart(readDir));
 			rThread.Name = "Reading specific dir";
@@ -2149,9 +2149,7 @@ namespace XBT
 			sr.Close();
 
 			string temp = new string(bufferChar);
-			string tempGN = temp.Substring(0, temp.IndexOf('\0'));
-
-			return tempGN;
+			return temp.Substring(0, temp.IndexOf('\0'));
 		}
 
 		private StreamReader SeekToName(FileStream fs, long offset)
@@ -2278,14 +2276,11 @@ namespace XBT
 			}
 
 			byte[] blank = new byte[80];			// blank out 80 bytes... we're going to write the bytes back in
-			for (int i=0;i<80;i++)
-				blank[i]=0;
 
 			sr.BaseStream.Write(blank, 0, 80);
 
 			sr = SeekToName(fs, offset);			// seek back to the name
 
-			blank = new byte[80];					// reuse the burger
 			blank = System.Text.Encoding.Unicode.GetBytes(newName);	
 													// go into unicode
 			try
@@ -2411,7 +2406,7 @@ namespace XBT
 			foreach (int i in listGames.CheckedIndices)			// user's already been asked if wants to remove...
 			{													// so don't ask again.
 				((working)WorkingForm.theform).progressBar1.Value += 1;
-				RemoveGame(Convert.ToInt32(listDT.Rows[i]["ID"].ToString()), (checkedCount == 1 ? false : true));
+				RemoveGame(Convert.ToInt32(listDT.Rows[i]["ID"].ToString()), checkedCount != 1);
 				Log("Game removed: " + listDT.Rows[i]["GameName"].ToString() + " (" + listDT.Rows[i]["FullDir"].ToString() + ")");
 			}
 
@@ -2477,7 +2472,7 @@ namespace XBT
 
 				Log("Deleted game: " + listDT.Rows[i]["GameName"]);
 																// remove them
-				RemoveGame(Convert.ToInt32(listDT.Rows[i]["ID"].ToString()), (checkedCount == 1 ? false : true));
+				RemoveGame(Convert.ToInt32(listDT.Rows[i]["ID"].ToString()), checkedCount != 1);
 				Log("Game removed: " + listDT.Rows[i]["GameName"]);
 			}
 
@@ -2508,8 +2503,8 @@ namespace XBT
 			try
 			{
 				m_objExcel = new Excel.ApplicationClass();
-				m_objBooks = (Excel.Workbooks)m_objExcel.Workbooks;
-				m_objBook = (Excel._Workbook)(m_objBooks.Add(m_objOpt));
+				m_objBooks = m_objExcel.Workbooks;
+				m_objBook = m_objBooks.Add(m_objOpt);
 			}
 			catch (Exception)
 			{
@@ -2517,7 +2512,7 @@ namespace XBT
 				return;
 			}
 
-			m_objSheets = (Excel.Sheets)m_objBook.Worksheets;
+			m_objSheets = m_objBook.Worksheets;
 			m_objSheet = (Excel._Worksheet)(m_objSheets.get_Item(1));
 
 			m_objSheet.get_Range("A1", m_objOpt).RowHeight = 27;
@@ -2885,7 +2880,7 @@ namespace XBT
 					try
 					{
 						renameDir.MoveTo(listDT.Rows[i]["FullDir"].ToString().Replace(listDT.Rows[i]["DirName"].ToString(), listDT.Rows[i]["GameName"].ToString()));
-						newFullDir = renameDir.FullName.ToString();
+						newFullDir = renameDir.FullName;
 					}
 					catch (Exception err)
 					{
