@@ -2154,25 +2154,25 @@ namespace XBT
 
 		private StreamReader SeekToName(FileStream fs, long offset)
 		{					// seek to the exact place where 'default.xbe' is stored
-			byte [] tbuff = new byte [4];
-			byte [] tbuff2 = new byte [4];
+			byte [] certBytes = new byte [4];
+			byte [] baseBytes = new byte [4];
 			ulong certaddr = 0;
-			ulong tbase = 0;
+			ulong baseaddr = 0;
 
 			StreamReader sr = new StreamReader(fs, System.Text.Encoding.Unicode);
 			sr.BaseStream.Seek(offset, SeekOrigin.Begin);
 			sr.BaseStream.Seek(260, SeekOrigin.Current);
-			sr.BaseStream.Read(tbuff2, 0, 4);
+			sr.BaseStream.Read(baseBytes, 0, 4);
 			sr.BaseStream.Seek(offset, SeekOrigin.Begin);
 			sr.BaseStream.Seek(280, SeekOrigin.Current);
-			sr.BaseStream.Read(tbuff, 0, 4);
+			sr.BaseStream.Read(certBytes, 0, 4);
 
-			tbase = BitConverter.ToUInt32(tbuff2, 0);
-			certaddr = BitConverter.ToUInt32(tbuff, 0);
+			baseaddr = BitConverter.ToUInt32(baseBytes, 0);
+			certaddr = BitConverter.ToUInt32(certBytes, 0);
 
-			ulong baseaddr = 12 + (certaddr - tbase);
+			ulong name_offset = 12 + (certaddr - baseaddr);
 			sr.BaseStream.Seek(offset, SeekOrigin.Begin);
-			sr.BaseStream.Seek((long)baseaddr, SeekOrigin.Current);
+			sr.BaseStream.Seek((long)name_offset, SeekOrigin.Current);
 
 			return sr;
 		}
@@ -2185,8 +2185,8 @@ namespace XBT
 			StreamReader sr = new StreamReader(fs);
 
 			byte[] buffer;
-			byte[] bla = new byte[4];
-			byte[] bla2;
+			byte[] name_length = new byte[4];
+			byte[] name;
 			byte[] blocks = new byte[4];
 			byte[] size = new byte[4];
 			byte[] sector = new byte[4];
@@ -2235,22 +2235,22 @@ namespace XBT
 				sector_num = BitConverter.ToInt32(sector, 0);
 				xbe_offset = sector_num * 2048;
 				sr.BaseStream.Seek(5, SeekOrigin.Current);
-				sr.BaseStream.Read(bla, 0, 1);				// length of this entry's name
-				bla2 = new byte[(BitConverter.ToInt32(bla, 0) + 1)];
-				sr.BaseStream.Read(bla2, 0, BitConverter.ToInt32(bla, 0));
+				sr.BaseStream.Read(name_length, 0, 1);				// length of this entry's name
+				name = new byte[(BitConverter.ToInt32(name_length, 0) + 1)];
+				sr.BaseStream.Read(name, 0, BitConverter.ToInt32(name_length, 0));
 
-				if (System.Text.Encoding.ASCII.GetString(bla2).ToLower().CompareTo("default.xbe") == 0)
+				if (System.Text.Encoding.ASCII.GetString(name).ToLower().CompareTo("default.xbe") == 0)
 				{
 					sr.Close();
 					fs.Close();
 					return xbe_offset;
 				}
 
-				bla2 = new byte[4];
-				sr.BaseStream.Read(bla2, 3, 1);
-				while (bla2[3] == 255)
+				name = new byte[4];
+				sr.BaseStream.Read(name, 3, 1);
+				while (name[3] == 255)
 				{
-					sr.BaseStream.Read(bla2, 3, 1);
+					sr.BaseStream.Read(name, 3, 1);
 				}
 				sr.BaseStream.Seek(-1, SeekOrigin.Current);
 			}
@@ -2528,22 +2528,22 @@ namespace XBT
 			}
 
 			int i = 3;
-			char cURK = 'A';
-			bool FirstRow = false;
+			char column = 'A';
+			bool headerWritten = false;
 			string txt;
 
 			foreach (DataRow datr in listDT.Rows)
 			{
-				cURK = 'A';
+				column = 'A';
 				foreach (string expt in ExportInfo)
 				{
-					if (!FirstRow)
-					{			// have to varible it up ( 'cURK' ) because we access it 2
+					if (!headerWritten)
+					{			// have to varible it up ( 'column' ) because we access it 2
 						// times per loop - once in the header section, once in the actual
 						// games section. 
 						try
 						{
-							m_objSheet.get_Range(Convert.ToString(cURK) + "2", m_objOpt).Value2 = expt;
+							m_objSheet.get_Range(column + "2", m_objOpt).Value2 = expt;
 						}
 						catch (Exception er)
 						{
@@ -2568,7 +2568,7 @@ namespace XBT
 
 					try
 					{
-						m_objSheet.get_Range(Convert.ToString(cURK++) + (i).ToString(), m_objOpt).Value2 = txt;
+						m_objSheet.get_Range(Convert.ToString(column++) + i.ToString(), m_objOpt).Value2 = txt;
 					}
 					catch (Exception er)
 					{
@@ -2576,13 +2576,13 @@ namespace XBT
 						return;
 					}
 				}
-				FirstRow = true;
+				headerWritten = true;
 				i++;
 			}
 			
-			cURK--;
+			column--;
 
-			m_objSheet.get_Range("A1", cURK + "1").MergeCells = true;
+			m_objSheet.get_Range("A1", column + "1").MergeCells = true;
 			m_objSheet.get_Range("A1", m_objOpt).VerticalAlignment = Microsoft.Office.Interop.Excel.XlVAlign.xlVAlignCenter;	
 			m_objSheet.get_Range("A1", m_objOpt).HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;	
 			m_objSheet.get_Range("A1", m_objOpt).Font.Bold = true;
@@ -2590,9 +2590,9 @@ namespace XBT
 			m_objSheet.get_Range("A1", m_objOpt).Font.ColorIndex = 36;
 			m_objSheet.get_Range("A1", m_objOpt).Interior.ColorIndex = 25;
 
-			m_objSheet.get_Range("A1", cURK + "1").EntireColumn.AutoFit();
+			m_objSheet.get_Range("A1", column + "1").EntireColumn.AutoFit();
 
-			m_objSheet.get_Range("A2", cURK + "2").Font.Bold = true;
+			m_objSheet.get_Range("A2", column + "2").Font.Bold = true;
 
 			try
 			{
