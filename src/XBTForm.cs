@@ -21,8 +21,8 @@ namespace XBT
 		private System.Windows.Forms.MainMenu mainMenu1;
 		public System.Windows.Forms.StatusBar statusBar1;
 		public System.Windows.Forms.NotifyIcon XBTray;
-		public Thread oThread = null;
-		public Thread rThread = null;
+		public Thread searchThread = null;
+		public Thread readDirThread = null;
 
 		// ------ XBT Variables -------
 		public string Version = "0.7.1";
@@ -1997,9 +1997,9 @@ namespace XBT
 				((working)WorkingForm.theform).label1.Text="Working...";
 				((working)WorkingForm.theform).butCancel.Visible=true;
 
-				oThread = new Thread(new ThreadStart(ThreadReadDir));
-				oThread.Name = "Reading dirs";
-				oThread.Start();
+				searchThread = new Thread(new ThreadStart(ThreadReadDir));
+				searchThread.Name = "Reading dirs";
+				searchThread.Start();
 
 				launchWorkingForm.Join();
 			}
@@ -2011,18 +2011,18 @@ namespace XBT
 			this.Cursor = Cursors.WaitCursor;
 			searchDir = dirBrowse.DirectoryPath;
 			GamesAdded = 0;
-			rThread = new Thread(new ThreadStart(readDir));
-			rThread.Name = "Reading specific dir";
-			rThread.Start();
+			readDirThread = new Thread(new ThreadStart(readDir));
+			readDirThread.Name = "Reading specific dir";
+			readDirThread.Start();
 
-			do{}while (rThread.ThreadState == ThreadState.Unstarted);
+			do{}while (readDirThread.ThreadState == ThreadState.Unstarted);
 
-			while (rThread.IsAlive)
+			while (readDirThread.IsAlive)
 			{
 				((working)WorkingForm.theform).progressBar1.Value += 1;
 				if (((working)WorkingForm.theform).progressBar1.Value == ((working)WorkingForm.theform).progressBar1.Maximum)
 					((working)WorkingForm.theform).progressBar1.Value = ((working)WorkingForm.theform).progressBar1.Minimum;
-				rThread.Join(50);
+				readDirThread.Join(50);
 			}
 
 			((working)WorkingForm.theform).progressBar1.Value = ((working)WorkingForm.theform).progressBar1.Minimum;

@@ -78,8 +78,8 @@ namespace XBT
 
 		private void butCancel_Click(object sender, System.EventArgs e)
 		{									// stop the search that runs, and say so
-			if (GetForm.theform.oThread != null) GetForm.theform.oThread.Abort();
-			if (GetForm.theform.rThread != null) GetForm.theform.rThread.Abort();
+			if (GetForm.theform.searchThread != null) GetForm.theform.searchThread.Abort();
+			if (GetForm.theform.readDirThread != null) GetForm.theform.readDirThread.Abort();
 
 			GetForm.theform.DoneReading(true);				// there for a canceled search
 			Close();

@@ -68,7 +68,7 @@ namespace XBT.Tests
 				Search(form, root, true);
 				Harness.Saw("Canceled searching. No games found.");
 				new FileStream(fifo, FileMode.Open, FileAccess.ReadWrite).Dispose();
-				Harness.WaitFor(() => !form.rThread.IsAlive && !form.oThread.IsAlive, "the search stopped");
+				Harness.WaitFor(() => !form.readDirThread.IsAlive && !form.searchThread.IsAlive, "the search stopped");
 				Assert.True(shown);
 				Assert.Empty(Harness.Items(form));
 				Assert.DoesNotContain(Harness.Seen, s => s.Contains("Completed searching"));
