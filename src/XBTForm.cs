@@ -49,7 +49,7 @@ namespace XBT
 		private static string ConnectionString;
 		private static OleDbConnection objConn;
 
-		public string server = Dns.GetHostName();
+		public string machineName = Dns.GetHostName();
 		
 		private Socket Server;											// list-transfer server
 		private Socket Client;			
@@ -927,7 +927,7 @@ namespace XBT
 			sw.WriteLine("[Connectivity]");
 			sw.WriteLine("EnableServer="+ServerIsUp().ToString());
 			sw.WriteLine("ServerPort="+ServerPort);
-			sw.WriteLine("MachineName="+server);
+			sw.WriteLine("MachineName="+machineName);
 			sw.WriteLine("LastClientIP="+ConnectToAddr);
 			sw.WriteLine("LastClientPort="+ConnectToPort);
 			sw.WriteLine("");
@@ -1007,7 +1007,7 @@ namespace XBT
 						ServerPort = line[1];
 					else if (line[0] == "MachineName")
 						// not needed, since this is always the local computer
-						server = line[1];
+						machineName = line[1];
 					else if (line[0] == "LastClientIP")
 						ConnectToAddr = line[1];
 					else if (line[0] == "LastClientPort")
@@ -1117,8 +1117,8 @@ namespace XBT
 		{									//		View My List(s)
 			SaveChecked();
 			
-			ViewLists p = new ViewLists();
-			if (p.ShowDialog(this) == DialogResult.OK)
+			ViewLists lists = new ViewLists();
+			if (lists.ShowDialog(this) == DialogResult.OK)
 			{								// diplay a different list
 				SetChecked();
 			}
@@ -1367,7 +1367,7 @@ namespace XBT
 
 				Server.Listen(-1);
 
-				Log("Server "+server+" is running on port "+ServerPort+"...");
+				Log("Server "+machineName+" is running on port "+ServerPort+"...");
 
 				ServerPanel.Text = "Server listening on port " + ServerPort;
 			
@@ -1398,7 +1398,7 @@ namespace XBT
 		private void listenclient()
 		{
 			Socket s = Client;
-			string d_name = server;
+			string d_name = machineName;
 			Byte[] liststring = System.Text.Encoding.ASCII.GetBytes("SERVER "+d_name);
 			s.Send( liststring, liststring.Length, 0);
 
@@ -1420,7 +1420,7 @@ namespace XBT
 					cmdList = returndata.Split(' ');
 					string command = cmdList[0];
 
-					string sendback = "";
+					string sFileName = "";
 					if (command == "USER")
 					{
 						login_client_machine=cmdList[1];
@@ -1439,13 +1439,13 @@ namespace XBT
 					{
 						for (int i=1;i<(cmdList.Length-1);i++)
 						{
-							sendback+=" "+cmdList[i];
+							sFileName+=" "+cmdList[i];
 						}
-						sendback=sendback.Trim();
+						sFileName=sFileName.Trim();
 						
-						FileInfo fi1 = new FileInfo(sendback);
+						FileInfo fi1 = new FileInfo(sFileName);
 
-						if (IsSharedFile(sendback) && fi1.Exists)
+						if (IsSharedFile(sFileName) && fi1.Exists)
 						{
 							d_name = "GETOK "; 
 						}
