@@ -2760,8 +2760,8 @@ namespace XBT
 
 		private void LaunchRenameXBE()					
 		{									// a little cheating because we are a thread
-			RenameXBE renameXBE = new RenameXBE();
-			switch (renameXBE.ShowDialog(this))
+			RenameXBE renameDialog = new RenameXBE();
+			switch (renameDialog.ShowDialog(this))
 			{
 				case DialogResult.Abort:
 					RenameTo = "";
