@@ -1564,7 +1564,6 @@ namespace XBT
 
 				workerStream.Close();
 				sFileStream.Close();
-
 			}
 			catch (Exception e)
 			{
@@ -1740,7 +1739,6 @@ namespace XBT
 		private void CLIENT_DOWNLOADING(Socket s)
 		{
 																// write a file with the same name as the list we just got.
-
 			if (!Directory.Exists("userlists"))					// create userlists folder if it doesn't exist
 				Directory.CreateDirectory("userlists");
 
